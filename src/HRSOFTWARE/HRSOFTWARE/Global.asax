@@ -1,0 +1,1 @@
+<%@ Application Inherits="HRSoftware.MvcApplication" Language="C#" %>
