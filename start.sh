@@ -9,7 +9,8 @@ mkdir -p "$run"
 dotnet build "$web/HRSOFTWARE.csproj" -v q -nologo
 dotnet build "$root/stubs/SqlServer/SqlServer.csproj" -v q -nologo -o "$run/sqlserver"
 [ "$1" = test ] && rm -f "$run/asset.db"
-trap 'kill $(jobs -p) 2>/dev/null; nginx -c "$run/nginx.conf" -s stop 2>/dev/null; wait' EXIT
+trap 'rc=$?; kill $(jobs -p) 2>/dev/null; wait; exit $rc' EXIT
+trap 'exit 130' INT TERM
 dotnet "$run/sqlserver/SqlServer.dll" "$web/App_Data/asset.sql" "$run/asset.db" 1433 &
 fastcgi-mono-server4 /applications=/:"$web"/ /socket=tcp:127.0.0.1:9000 &
 cat > "$run/nginx.conf" <<CONF
