@@ -22,7 +22,7 @@ class Program
         while (true)
         {
             var client = listener.AcceptTcpClient();
-            new Thread(() => { try { new Session(client.GetStream(), engine).Run(); } catch (EndOfStreamException) { } client.Close(); }).Start();
+            new Thread(() => { try { new Session(client.GetStream(), engine).Run(); } catch (IOException) { } client.Close(); }).Start();
         }
     }
 }
