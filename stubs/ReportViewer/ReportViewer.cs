@@ -41,7 +41,7 @@ namespace Microsoft.Reporting.WebForms
                 writer.Write("<table border=\"1\"><tr>");
                 foreach (var field in fields) writer.Write("<th>" + HttpUtility.HtmlEncode(field) + "</th>");
                 writer.Write("</tr>");
-                foreach (DataRow row in source?.Value.Rows ?? (System.Collections.IEnumerable)new DataRow[0])
+                foreach (var row in source?.Value.Select() ?? new DataRow[0])
                 {
                     writer.Write("<tr>");
                     foreach (var field in fields) writer.Write("<td>" + HttpUtility.HtmlEncode(row[field].ToString()) + "</td>");
