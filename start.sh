@@ -31,7 +31,7 @@ http {
 }
 CONF
 nginx -c "$run/nginx.conf" &
-for i in $(seq 180); do curl -s -o /dev/null http://127.0.0.1:8080/Login/Index && break; sleep 1; done
+for i in $(seq 180); do curl -sf -o /dev/null http://127.0.0.1:8080/Login/Index && break; sleep 1; done
 if [ "$1" = test ]; then
   dotnet test "$root/tests" -nologo | tee "$run/test.log"
   sed -n 's/.*Failed: *\([0-9]*\), Passed: *\([0-9]*\).*/\2 passed, \1 failed/p' "$run/test.log"
