@@ -63,6 +63,7 @@ public class SiteTests
         var code = CreateCard("Ravi Kumar");
         Assert.Contains(code, Get("/Home/dashboard"));
         Assert.Contains("\"empname\":\"Ravi Kumar\"", Get("/Home/_dashboard"));
+        Assert.Equal("[]", new HttpClient().GetStringAsync(Site + "/Home/_dashboard").Result);
         Assert.Matches("<td>" + code + "</td><td>Ravi Kumar</td><td>Cook</td><td>Canteen</td><td>01/01/2026</td>", Get("/RptCardPrint.aspx?YourDataKey=" + code));
     }
 
@@ -103,5 +104,6 @@ public class SiteTests
         Assert.Equal("\"Record Saved \"", Text(Post("/Home/AddStockItem", "empcode", code, "punchdt", "2026-12-01", "typ", "2", "crtid", "admin")));
         Assert.Contains("<td>01/12/2026 00:00</td><td>Lunch</td>", Get("/Home/MealDetails?empno=" + code));
         Assert.Contains("\"typ\":\"Lunch\"", Get("/Home/_MealDetails?empno=" + code));
+        Assert.Equal("[]", new HttpClient().GetStringAsync(Site + "/Home/_MealDetails?empno=" + code).Result);
     }
 }

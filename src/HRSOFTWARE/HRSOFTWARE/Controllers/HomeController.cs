@@ -42,7 +42,10 @@ namespace HRSoftware.Controllers
         {
 
             List<dashboardmodel> items = new List<dashboardmodel>();
-            items = adminDB.GetFormList().ToList();
+            if (Session["userid"] != null)
+            {
+                items = adminDB.GetFormList().ToList();
+            }
 
             ViewBag.ReportParameters = items;
 
@@ -165,7 +168,10 @@ namespace HRSoftware.Controllers
         public JsonResult _MealDetails(string empno)
         {
             List<dashboardmodel> items = new List<dashboardmodel>();
-            items = adminDB.GetPuncInformation(empno).ToList();
+            if (Session["userid"] != null)
+            {
+                items = adminDB.GetPuncInformation(empno).ToList();
+            }
             return Json(items, JsonRequestBehavior.AllowGet);
         }
 
