@@ -1,6 +1,7 @@
 // Drives the started site (./start.sh test) over HTTP, as a browser would.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
@@ -64,6 +65,8 @@ public class SiteTests
         Assert.Contains(code, Get("/Home/dashboard"));
         Assert.Contains("\"empname\":\"Ravi Kumar\"", Get("/Home/_dashboard"));
         Assert.Equal("[]", new HttpClient().GetStringAsync(Site + "/Home/_dashboard").Result);
+        Assert.Equal("true", Text(Post("/Home/SaveCapture", "data", "data:image/jpeg;base64,/9j/4AAQSkZJRg==")));
+        Assert.Contains("YourDataKey=" + code + "%27O%261';", Text(Post("/Home/CreateCard", Card(code + "'O&1", "Ravi Kumar"))));
         Assert.Matches("<td>" + code + "</td><td>Ravi Kumar</td><td>Cook</td><td>Canteen</td><td>01/01/2026</td>", Get("/RptCardPrint.aspx?YourDataKey=" + code));
     }
 
@@ -85,10 +88,15 @@ public class SiteTests
         LogIn();
         var code = CreateCard("Anil");
         Assert.Contains("\"empcnt\":1", Get("/Home/ChkDupEmpNo/" + code));
-        var photo = Regex.Match(Get("/Home/EditEmp?empno=" + code), "<img src=\"([^\"]+)\"").Groups[1].Value;
-        Assert.Equal(Convert.FromBase64String("/9j/4AAQSkZJRg=="), web.GetByteArrayAsync(Site + photo).Result);
-        Assert.Contains("Data Saved Successfully", Text(Post("/Home/EditEmp", Card(code, "Anil Menon"))));
         var page = Get("/Home/EditEmp?empno=" + code);
+        var photo = Regex.Match(page, "<img src=\"([^\"]+)\"").Groups[1].Value;
+        Assert.Equal(Convert.FromBase64String("/9j/4AAQSkZJRg=="), web.GetByteArrayAsync(Site + photo).Result);
+        var trnno = Regex.Match(page, "name=\"trnno\" type=\"hidden\" value=\"([1-9][0-9]*)\"").Groups[1].Value;
+        var newCode = NewCode() + "'O&1";
+        Assert.Contains("YourDataKey=" + newCode.Replace("'O&1", "%27O%261';"),
+            Text(Post("/Home/EditEmp", Card(newCode, "Anil Menon").Concat(new[] { "trnno", trnno }).ToArray())));
+        Assert.Contains("\"empcnt\":0", Get("/Home/ChkDupEmpNo/" + code));
+        page = Get("/Home/EditEmp?empno=" + Uri.EscapeDataString(newCode));
         Assert.Contains("value=\"Anil Menon\"", page);
         Assert.Contains(photo, page);
     }

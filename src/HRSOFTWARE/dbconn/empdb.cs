@@ -223,6 +223,7 @@ namespace HRSoftware.dbconn
                     {
                         if (rdr.Read())
                         {
+                            items.trnno = Convert.ToInt32(rdr["trnno"]);
                             items.empcode = rdr["empcode"].ToString();
                             items.empname = rdr["name"].ToString();
                             items.designation = rdr["design"].ToString();

@@ -30,10 +30,10 @@ CREATE PROCEDURE sp_addedit_DNBMst @trnno int = 0, @empcode nvarchar(50), @name 
     @bf nvarchar(10) = NULL, @lunch nvarchar(10) = NULL, @dinner nvarchar(10) = NULL, @crtid nvarchar(50) = NULL,
     @updtid nvarchar(50) = NULL, @sts nvarchar(20) = NULL, @imgpth nvarchar(200) = NULL
 AS
-UPDATE asset..DNBMst SET name = @name, design = @design, department = @department, fromdt = @fromdt, todt = @todt,
+UPDATE asset..DNBMst SET empcode = @empcode, name = @name, design = @design, department = @department, fromdt = @fromdt, todt = @todt,
     bf = @bf, lunch = @lunch, dinner = @dinner, sts = COALESCE(@sts, sts), imgpth = COALESCE(@imgpth, imgpth),
     updtid = @updtid, updtdt = getdate()
-WHERE empcode = @empcode;
+WHERE trnno = @trnno OR (@trnno = 0 AND empcode = @empcode);
 INSERT INTO asset..DNBMst (empcode, name, design, department, fromdt, todt, bf, lunch, dinner, sts, imgpth, crtid, crtdt, updtid, updtdt)
 SELECT @empcode, @name, @design, @department, @fromdt, @todt, @bf, @lunch, @dinner, @sts, @imgpth, @crtid, getdate(), @updtid, getdate()
 WHERE NOT EXISTS (SELECT 1 FROM asset..DNBMst WHERE empcode = @empcode);

@@ -106,7 +106,7 @@ namespace HRSoftware.Controllers
                     dnbmodel.empname = "";
                     dnbmodel.designation = "";
                     dnbmodel.department = "";
-                    return Content("<script language='javascript' type='text/javascript'>alert('Data Saved Successfully');window.location.href='/RptCardPrint.aspx?YourDataKey=" + dnbmodel.empcode + "';</script>");
+                    return Content("<script language='javascript' type='text/javascript'>alert('Data Saved Successfully');window.location.href='/RptCardPrint.aspx?YourDataKey=" + HttpUtility.UrlEncode(dnbmodel.empcode) + "';</script>");
                 }
             }
             return View(dnbmodel);
@@ -210,7 +210,7 @@ namespace HRSoftware.Controllers
                     dnbmodel.empname = "";
                     dnbmodel.designation = "";
                     dnbmodel.department = "";
-                    return Content("<script language='javascript' type='text/javascript'>alert('Data Saved Successfully');window.location.href='/RptCardPrint.aspx?YourDataKey=" + dnbmodel.empcode + "';</script>");
+                    return Content("<script language='javascript' type='text/javascript'>alert('Data Saved Successfully');window.location.href='/RptCardPrint.aspx?YourDataKey=" + HttpUtility.UrlEncode(dnbmodel.empcode) + "';</script>");
                 }
             }
             return View(dnbmodel);
