@@ -30,11 +30,11 @@ public class SiteTests
     static string[] Card(string code, string name, string button = "SaveQuick") => new[] { "empcode", code, "empname", name, "designation", "Cook",
         "department", "Canteen", "fromdt", "01/01/2026", "todt", "31/12/2026", "breakfast", "Yes", "lunch", "Yes", "dinner", "No", button, "Save" };
 
-    string CreateCard(string name)
+    string CreateCard(string name, string code = null)
     {
-        var code = NewCode();
+        code ??= NewCode();
         Assert.Equal("true", Text(Post("/Home/SaveCapture", "data", "data:image/jpeg;base64,/9j/4AAQSkZJRg==")));
-        Assert.Contains("RptCardPrint.aspx?YourDataKey=" + code, Text(Post("/Home/CreateCard", Card(code, name))));
+        Assert.Contains("RptCardPrint.aspx?YourDataKey=" + Uri.EscapeDataString(code) + "';", Text(Post("/Home/CreateCard", Card(code, name))));
         return code;
     }
 
@@ -65,8 +65,7 @@ public class SiteTests
         Assert.Contains(code, Get("/Home/dashboard"));
         Assert.Contains("\"empname\":\"Ravi Kumar\"", Get("/Home/_dashboard"));
         Assert.Equal("[]", new HttpClient().GetStringAsync(Site + "/Home/_dashboard").Result);
-        Assert.Equal("true", Text(Post("/Home/SaveCapture", "data", "data:image/jpeg;base64,/9j/4AAQSkZJRg==")));
-        Assert.Contains("YourDataKey=" + code + "%27O%261';", Text(Post("/Home/CreateCard", Card(code + "'O&1", "Ravi Kumar"))));
+        CreateCard("Ravi Kumar", code + "'O&1");
         Assert.Matches("<td>" + code + "</td><td>Ravi Kumar</td><td>Cook</td><td>Canteen</td><td>01/01/2026</td>", Get("/RptCardPrint.aspx?YourDataKey=" + code));
     }
 
@@ -93,7 +92,7 @@ public class SiteTests
         Assert.Equal(Convert.FromBase64String("/9j/4AAQSkZJRg=="), web.GetByteArrayAsync(Site + photo).Result);
         var trnno = Regex.Match(page, "name=\"trnno\" type=\"hidden\" value=\"([1-9][0-9]*)\"").Groups[1].Value;
         var newCode = NewCode() + "'O&1";
-        Assert.Contains("YourDataKey=" + newCode.Replace("'O&1", "%27O%261';"),
+        Assert.Contains("YourDataKey=" + Uri.EscapeDataString(newCode) + "';",
             Text(Post("/Home/EditEmp", Card(newCode, "Anil Menon").Concat(new[] { "trnno", trnno }).ToArray())));
         Assert.Contains("\"empcnt\":0", Get("/Home/ChkDupEmpNo/" + code));
         page = Get("/Home/EditEmp?empno=" + Uri.EscapeDataString(newCode));
