@@ -43,10 +43,10 @@ namespace HRSoftware
 
                 sda.SelectCommand.CommandType = CommandType.StoredProcedure;
                 sda.SelectCommand.Parameters.AddWithValue("@empcode", empcode);
-                DataSet dt = new DataSet();
-                sda.Fill(dt, "ZENMETROSpcardprint");
+                DataSet ds = new DataSet();
+                sda.Fill(ds, "ZENMETROSpcardprint");
 
-                ReportDataSource rds = new ReportDataSource("CardDataSet", dt.Tables[0]);
+                ReportDataSource rds = new ReportDataSource("CardDataSet", ds.Tables[0]);
 
                 ReportViewer2.Width = 600;
                 ReportViewer2.Height = 1200;

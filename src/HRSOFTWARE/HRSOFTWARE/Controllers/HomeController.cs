@@ -116,7 +116,7 @@ namespace HRSoftware.Controllers
         public JsonResult ChkDupEmpNo(string id)
         {
             dashboardmodel dnbdtls = new dashboardmodel();
-            dnbdtls = adminDB.CheckBillNo(id);
+            dnbdtls = adminDB.CheckDupEmpCode(id);
             return Json(dnbdtls, JsonRequestBehavior.AllowGet);
         }
 
@@ -252,7 +252,7 @@ namespace HRSoftware.Controllers
 
         private static List<SelectListItem> populateTyp()
         {
-            List<SelectListItem> customerTypList = new List<SelectListItem>();
+            List<SelectListItem> typList = new List<SelectListItem>();
 
 
             using (SqlConnection dbcon = new SqlConnection(ConfigurationManager.ConnectionStrings["ITDBEntities"].ToString()))
@@ -266,7 +266,7 @@ namespace HRSoftware.Controllers
                     {
                         while (sdr.Read())
                         {
-                            customerTypList.Add(new SelectListItem
+                            typList.Add(new SelectListItem
                             {
                                 Text = sdr["descc"].ToString(),
                                 Value = sdr["id"].ToString()
@@ -274,7 +274,7 @@ namespace HRSoftware.Controllers
                         }
                         dbcon.Close();
                     }
-                    return customerTypList;
+                    return typList;
                 }
             }
         }
@@ -311,10 +311,10 @@ namespace HRSoftware.Controllers
         [HttpGet]
         public ActionResult PunchDetail()
         {
-            dashboardmodel punt = new dashboardmodel();
-            punt.typlist = populateTyp();
+            dashboardmodel punch = new dashboardmodel();
+            punch.typlist = populateTyp();
 
-            return View(punt);
+            return View(punch);
 
         }
 

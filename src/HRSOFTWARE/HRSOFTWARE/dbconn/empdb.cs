@@ -45,32 +45,32 @@ namespace HRSoftware.dbconn
                 return dnblst;            
         }
 
-        public int CreateEditCard(dashboardmodel consentform)
+        public int CreateEditCard(dashboardmodel card)
         {
             {
                 using (SqlConnection dbcon = new SqlConnection(ConfigurationManager.ConnectionStrings["ITDBEntities"].ToString()))
                 {
                     SqlCommand cmd = new SqlCommand("sp_addedit_DNBMst", dbcon);                    
-                    string strtrnnoid = "select count(*) from asset..DNBMst where trnno  = '" + consentform.trnno + "' ";                    
+                    string strtrnnoid = "select count(*) from asset..DNBMst where trnno  = '" + card.trnno + "' ";                    
                     string strQuery;
                     int trnnoid;
                     strQuery = strtrnnoid;
                     trnnoid = 0;
                     cmd.CommandType = CommandType.StoredProcedure;
-                    cmd.Parameters.AddWithValue("@trnno", consentform.trnno);
-                    cmd.Parameters.AddWithValue("@empcode", consentform.empcode);
-                    cmd.Parameters.AddWithValue("@name", consentform.empname);
-                    cmd.Parameters.AddWithValue("@design", consentform.designation);
-                    cmd.Parameters.AddWithValue("@department", consentform.department);
-                    cmd.Parameters.AddWithValue("@fromdt", consentform.fromdt);
-                    cmd.Parameters.AddWithValue("@todt", consentform.todt);
-                    cmd.Parameters.AddWithValue("@bf", consentform.breakfast);
-                    cmd.Parameters.AddWithValue("@lunch", consentform.lunch);
-                    cmd.Parameters.AddWithValue("@dinner", consentform.dinner);
-                    cmd.Parameters.AddWithValue("@crtid", consentform.crtid);
-                    cmd.Parameters.AddWithValue("@updtid", consentform.updtid);
-                    cmd.Parameters.AddWithValue("@sts", consentform.sts);
-                    cmd.Parameters.AddWithValue("@imgpth", consentform.imgpth);
+                    cmd.Parameters.AddWithValue("@trnno", card.trnno);
+                    cmd.Parameters.AddWithValue("@empcode", card.empcode);
+                    cmd.Parameters.AddWithValue("@name", card.empname);
+                    cmd.Parameters.AddWithValue("@design", card.designation);
+                    cmd.Parameters.AddWithValue("@department", card.department);
+                    cmd.Parameters.AddWithValue("@fromdt", card.fromdt);
+                    cmd.Parameters.AddWithValue("@todt", card.todt);
+                    cmd.Parameters.AddWithValue("@bf", card.breakfast);
+                    cmd.Parameters.AddWithValue("@lunch", card.lunch);
+                    cmd.Parameters.AddWithValue("@dinner", card.dinner);
+                    cmd.Parameters.AddWithValue("@crtid", card.crtid);
+                    cmd.Parameters.AddWithValue("@updtid", card.updtid);
+                    cmd.Parameters.AddWithValue("@sts", card.sts);
+                    cmd.Parameters.AddWithValue("@imgpth", card.imgpth);
                     dbcon.Open();
                     cmd.ExecuteNonQuery();
                     cmd.CommandType = CommandType.Text;
@@ -78,19 +78,19 @@ namespace HRSoftware.dbconn
                     cmd.Parameters.Clear();
                     trnnoid = int.Parse(cmd.ExecuteScalar().ToString());
                     dbcon.Close();
-                    consentform.trnno = trnnoid;
+                    card.trnno = trnnoid;
                     return trnnoid;
                 }
             }
 
         }
 
-        public dashboardmodel CheckBillNo(string id)
+        public dashboardmodel CheckDupEmpCode(string id)
         {
             dashboardmodel items = new dashboardmodel();
             using (SqlConnection dbcon = new SqlConnection(ConfigurationManager.ConnectionStrings["ITDBEntities"].ToString()))
             {
-                string strQuery = " select count(*) as BillCnt from asset..DNBMst where empcode   = @empcode";
+                string strQuery = " select count(*) as EmpCnt from asset..DNBMst where empcode   = @empcode";
                 using (SqlCommand cmd = new SqlCommand(strQuery))
                 {
                     cmd.Parameters.AddWithValue("@empcode", id ?? "");
@@ -100,7 +100,7 @@ namespace HRSoftware.dbconn
                     {
                         if (rdr.Read())
                         {
-                            items.empcnt = Convert.ToInt32(rdr["BillCnt"]);                            
+                            items.empcnt = Convert.ToInt32(rdr["EmpCnt"]);                            
                         }
 
                         dbcon.Close();
@@ -147,7 +147,7 @@ namespace HRSoftware.dbconn
         }
 
 
-        public int AddBarcodePunch(dashboardmodel itmclsmd)
+        public int AddBarcodePunch(dashboardmodel punch)
         {
             using (SqlConnection dbcon = new SqlConnection(ConfigurationManager.ConnectionStrings["ITDBEntities"].ToString()))
             {
@@ -160,10 +160,10 @@ namespace HRSoftware.dbconn
                 
                 using (SqlCommand cmd = new SqlCommand(strQuery))
                     {
-                        cmd.Parameters.AddWithValue("@empno", (object)itmclsmd.empcode ?? "");
-                        cmd.Parameters.AddWithValue("@typ", (object)itmclsmd.typ ?? "");
-                        cmd.Parameters.AddWithValue("@crtid", (object)itmclsmd.crtid ?? "");
-                        cmd.Parameters.AddWithValue("@updtid", (object)itmclsmd.updtid ?? "");
+                        cmd.Parameters.AddWithValue("@empno", (object)punch.empcode ?? "");
+                        cmd.Parameters.AddWithValue("@typ", (object)punch.typ ?? "");
+                        cmd.Parameters.AddWithValue("@crtid", (object)punch.crtid ?? "");
+                        cmd.Parameters.AddWithValue("@updtid", (object)punch.updtid ?? "");
                         cmd.Connection = dbcon;
                         dbcon.Open();
                         cmd.ExecuteNonQuery();
