@@ -47,8 +47,6 @@ namespace HRSoftware.Controllers
                 items = adminDB.GetFormList().ToList();
             }
 
-            ViewBag.ReportParameters = items;
-
             return Json(items, JsonRequestBehavior.AllowGet);
         }
 
@@ -95,12 +93,11 @@ namespace HRSoftware.Controllers
                 }
                 else if (TempData["Message"] == null)
                 {
-                    ViewBag.Message = string.Format("Please Upload Image");
+                    ViewBag.Message = "Please Upload Image";
                 }
                 else
                 {
-                    ViewBag.itemimgpth = TempData["Message"];
-                    dnbmodel.imgpth = ViewBag.itemimgpth;
+                    dnbmodel.imgpth = (string)TempData["Message"];
                     dnbmodel.sts = "Active";                    
                     adminDB.CreateEditCard(dnbmodel);
                     dnbmodel.empname = "";
@@ -127,14 +124,12 @@ namespace HRSoftware.Controllers
             if (data != null)
             {
 
-                string vTime = DateTime.Now.ToString("dd-MM-yy hh-mm-ss");
-
-                string fileName = vTime.ToString();
+                string fileName = DateTime.Now.ToString("dd-MM-yy hh-mm-ss");
 
                 Byte[] bitmapData = Convert.FromBase64String(data.Split(',')[1]);
                 string path = Server.MapPath(string.Format("~/Captures/{0}.jpg", fileName));
                 System.IO.File.WriteAllBytes(path, bitmapData);
-                TempData["Message"] = (string)fileName + ".jpg";
+                TempData["Message"] = fileName + ".jpg";
             }
             return Content("true");
         }

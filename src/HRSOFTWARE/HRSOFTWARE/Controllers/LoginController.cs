@@ -32,12 +32,11 @@ namespace HRSoftware.Controllers
             cmd.Parameters.AddWithValue("@USRID", lc.userid);
             cmd.Parameters.AddWithValue("@password", lc.password);
 
-            SqlDataReader dr;
-            dr = cmd.ExecuteReader();
+            SqlDataReader dr = cmd.ExecuteReader();
             if (dr.Read())
             {
                 FormsAuthentication.SetAuthCookie(lc.userid, true);
-                Session["username"] = lc.userid.ToString();
+                Session["username"] = lc.userid;
                 Session["userid"] = dr["usr_id"].ToString();
                 con.Close();
                 return Redirect("/Home/dashboard");

@@ -51,11 +51,7 @@ namespace HRSoftware.dbconn
                 using (SqlConnection dbcon = new SqlConnection(ConfigurationManager.ConnectionStrings["ITDBEntities"].ToString()))
                 {
                     SqlCommand cmd = new SqlCommand("sp_addedit_DNBMst", dbcon);                    
-                    string strtrnnoid = "select count(*) from asset..DNBMst where trnno  = '" + card.trnno + "' ";                    
-                    string strQuery;
-                    int trnnoid;
-                    strQuery = strtrnnoid;
-                    trnnoid = 0;
+                    string strQuery = "select count(*) from asset..DNBMst where trnno  = '" + card.trnno + "' ";                    
                     cmd.CommandType = CommandType.StoredProcedure;
                     cmd.Parameters.AddWithValue("@trnno", card.trnno);
                     cmd.Parameters.AddWithValue("@empcode", card.empcode);
@@ -76,7 +72,7 @@ namespace HRSoftware.dbconn
                     cmd.CommandType = CommandType.Text;
                     cmd.CommandText = strQuery;
                     cmd.Parameters.Clear();
-                    trnnoid = int.Parse(cmd.ExecuteScalar().ToString());
+                    int trnnoid = int.Parse(cmd.ExecuteScalar().ToString());
                     dbcon.Close();
                     card.trnno = trnnoid;
                     return trnnoid;
@@ -160,10 +156,10 @@ namespace HRSoftware.dbconn
                 
                 using (SqlCommand cmd = new SqlCommand(strQuery))
                     {
-                        cmd.Parameters.AddWithValue("@empno", (object)punch.empcode ?? "");
-                        cmd.Parameters.AddWithValue("@typ", (object)punch.typ ?? "");
-                        cmd.Parameters.AddWithValue("@crtid", (object)punch.crtid ?? "");
-                        cmd.Parameters.AddWithValue("@updtid", (object)punch.updtid ?? "");
+                        cmd.Parameters.AddWithValue("@empno", punch.empcode ?? "");
+                        cmd.Parameters.AddWithValue("@typ", punch.typ ?? "");
+                        cmd.Parameters.AddWithValue("@crtid", punch.crtid ?? "");
+                        cmd.Parameters.AddWithValue("@updtid", punch.updtid ?? "");
                         cmd.Connection = dbcon;
                         dbcon.Open();
                         cmd.ExecuteNonQuery();
@@ -211,7 +207,7 @@ namespace HRSoftware.dbconn
             dashboardmodel items = new dashboardmodel();
             using (SqlConnection dbcon = new SqlConnection(ConfigurationManager.ConnectionStrings["ITDBEntities"].ToString()))
             {
-                string strQuery = "select trnno,empcode,name,design,department,fromdt,todt,bf,lunch,dinner,sts,'~/Captures/'+''+imgpth as imgpth  ";
+                string strQuery = "select trnno,empcode,name,design,department,fromdt,todt,bf,lunch,dinner,sts,'~/Captures/'+imgpth as imgpth  ";
                 strQuery = strQuery + " from DNBMst";
                 strQuery = strQuery + " where empcode = @empcode";
                 using (SqlCommand cmd = new SqlCommand(strQuery))
@@ -228,8 +224,8 @@ namespace HRSoftware.dbconn
                             items.empname = rdr["name"].ToString();
                             items.designation = rdr["design"].ToString();
                             items.department = rdr["department"].ToString();
-                            items.fromdt =(rdr["fromdt"].ToString());
-                            items.todt = (rdr["todt"].ToString());
+                            items.fromdt = rdr["fromdt"].ToString();
+                            items.todt = rdr["todt"].ToString();
                             items.breakfast = rdr["bf"].ToString();
                             items.lunch = rdr["lunch"].ToString();
                             items.dinner = rdr["dinner"].ToString();
